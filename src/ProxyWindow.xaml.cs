@@ -1,0 +1,34 @@
+using System;
+using System.Windows;
+using GarmeRo.Utils;
+
+namespace GarmeRo
+{
+    /// <summary>
+    /// CS for Proxy Window
+    /// </summary>
+    public partial class ProxyWindow : Window
+    {
+        public ProxyWindow()
+        {
+            try
+            {
+                double screenHeight = (double)System.Windows.SystemParameters.PrimaryScreenWidth;
+                double screenWidht = (double)System.Windows.SystemParameters.PrimaryScreenHeight;
+                RemoteInstall.regKey = RegistryUtil.GetRegKey();
+                InitializeComponent();
+                double width = this.Width;
+                double height = this.Height;
+                this.Left = (screenHeight / 2 - width / 2);
+                this.Top = (screenWidht / 2 - height / 2);
+                proxyWindow.Content = ProxyUtil.CreateProxyWindow();
+                proxyWindow.Topmost = true;
+                
+            }
+            catch (Exception e)
+            {
+                Util.LogPrint("ProxyWindow::" + e.ToString());
+            }
+        }
+    }
+}
