@@ -46,17 +46,7 @@ namespace GarmeRo
                 else
                 {
                     Util.UploadLogPrint("Bulk Installation started after register agent");
-                    if (ProxyUtil.Check_ActiveDirctory())
-                    {
-                        MainWindow mw = new MainWindow();
-                        mw.Height = screenWidht * 0.75;
-                        mw.Show();
-                    }
-                    else
-                    {
-                        Util.UploadLogPrint("System not a part or active directory");
-                        ButtonUtil.Create_Popup("Not a part of Active Directory", "MS Shell Dlg");
-                    }
+                    OpenMainWindow();
                     Close();
                 }
 
@@ -66,5 +56,23 @@ namespace GarmeRo
                 Util.LogPrint("BulkInstall::" + e.ToString());
             }
         }
+
+        #region OpenMainWindow
+        public static void OpenMainWindow()
+        {
+            double screenWidht = (double)System.Windows.SystemParameters.PrimaryScreenHeight;
+            if (ProxyUtil.Check_ActiveDirctory())
+            {
+                MainWindow mw = new MainWindow();
+                mw.Height = screenWidht * 0.75;
+                mw.Show();
+            }
+            else
+            {
+                Util.UploadLogPrint("System not a part or active directory");
+                ButtonUtil.Create_Popup("Not a part of Active Directory", "MS Shell Dlg");
+            }
+        }
+        #endregion
     }
 }
