@@ -58,7 +58,6 @@ namespace GarmeRo
                     Finish();
                     return;
                 }
-                progressBar.Value = 0;
                 BackgroundWorker worker = new BackgroundWorker();
                 worker.WorkerReportsProgress = true;
                 worker.DoWork += InstallOnServers;
