@@ -88,7 +88,7 @@ namespace GarmeRo
         public RemoteComputerLogon(string remoteComputerName)
         {
             this.RemoteComputerName = remoteComputerName;
-            CreateConnection(this.RemoteComputerName, null, null, true);
+            CreateConnection(this._remoteUNCName, null, null, true);
         }
 
         public RemoteComputerLogon(
@@ -99,7 +99,7 @@ namespace GarmeRo
             this.RemoteComputerName = remoteComputerName;
             this.UserName = userName;
             this.Password = password;
-            CreateConnection(this.RemoteComputerName, this.UserName, this.Password, false);
+            CreateConnection(this._remoteUNCName, this.UserName, this.Password, false);
         }
 
         public RemoteComputerLogon(string remoteComputerName,
