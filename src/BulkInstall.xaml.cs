@@ -17,8 +17,8 @@ namespace GarmeRo
         {
             try
             {
-                double screenHeight = (double)System.Windows.SystemParameters.PrimaryScreenWidth;
-                double screenWidht = (double)System.Windows.SystemParameters.PrimaryScreenHeight;
+                double screenWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
+                double screenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
                 RemoteInstall.regKey = RegistryUtil.GetRegKey();
                 string value = RegistryUtil.ReadReg(RemoteInstall.regKey + @"\Monitoring", "MonitoringAgentKey");
                 RemoteInstall.initVariables();
@@ -29,8 +29,8 @@ namespace GarmeRo
                     InitializeComponent();
                     double width = this.Width;
                     double height = this.Height;
-                    this.Left = (screenHeight / 2 - width / 2);
-                    this.Top = (screenWidht / 2 - height / 2);
+                    this.Left = (screenWidth / 2 - width / 2);
+                    this.Top = (screenHeight / 2 - height / 2);
                     Grid grd = new Grid();
                     TextBlock txtblk = TextBlockUtil.Create_TextBlock_Center_Top("Do you want to install the agent on more servers?", "MS Shell Dlg", new Thickness(0, 20, 0, 0));
                     grd.Children.Add(txtblk);
@@ -60,11 +60,11 @@ namespace GarmeRo
         #region OpenMainWindow
         public static void OpenMainWindow()
         {
-            double screenWidht = (double)System.Windows.SystemParameters.PrimaryScreenHeight;
+            double screenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
             if (ProxyUtil.Check_ActiveDirctory())
             {
                 MainWindow mw = new MainWindow();
-                mw.Height = screenWidht * 0.75;
+                mw.Height = screenHeight * 0.75;
                 mw.Show();
             }
             else

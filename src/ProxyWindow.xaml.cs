@@ -13,14 +13,14 @@ namespace GarmeRo
         {
             try
             {
-                double screenHeight = (double)System.Windows.SystemParameters.PrimaryScreenWidth;
-                double screenWidht = (double)System.Windows.SystemParameters.PrimaryScreenHeight;
+                double screenWidth = System.Windows.SystemParameters.PrimaryScreenWidth;
+                double screenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
                 RemoteInstall.regKey = RegistryUtil.GetRegKey();
                 InitializeComponent();
                 double width = this.Width;
                 double height = this.Height;
-                this.Left = (screenHeight / 2 - width / 2);
-                this.Top = (screenWidht / 2 - height / 2);
+                this.Left = (screenWidth / 2 - width / 2);
+                this.Top = (screenHeight / 2 - height / 2);
                 proxyWindow.Content = ProxyUtil.CreateProxyWindow();
                 proxyWindow.Topmost = true;
                 
