@@ -27,10 +27,8 @@ namespace GarmeRo
                     Util.UploadLogPrint("Bulk Installation started before register agent ");
                     Util.UploadLogPrint("OS ::  " + Util.GetOSFriendlyName());
                     InitializeComponent();
-                    double width = this.Width;
-                    double height = this.Height;
-                    this.Left = (screenWidth / 2 - width / 2);
-                    this.Top = (screenHeight / 2 - height / 2);
+                    this.Left = (screenWidth / 2 - this.Width / 2);
+                    this.Top = (screenHeight / 2 - this.Height / 2);
                     Grid grd = new Grid();
                     TextBlock txtblk = TextBlockUtil.Create_TextBlock_Center_Top("Do you want to install the agent on more servers?", "MS Shell Dlg", new Thickness(0, 20, 0, 0));
                     grd.Children.Add(txtblk);

@@ -17,10 +17,8 @@ namespace GarmeRo
                 double screenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
                 RemoteInstall.regKey = RegistryUtil.GetRegKey();
                 InitializeComponent();
-                double width = this.Width;
-                double height = this.Height;
-                this.Left = (screenWidth / 2 - width / 2);
-                this.Top = (screenHeight / 2 - height / 2);
+                this.Left = (screenWidth / 2 - this.Width / 2);
+                this.Top = (screenHeight / 2 - this.Height / 2);
                 proxyWindow.Content = ProxyUtil.CreateProxyWindow();
                 proxyWindow.Topmost = true;
                 
