@@ -59,7 +59,7 @@ namespace GarmeRo
         public static void OpenMainWindow()
         {
             double screenHeight = System.Windows.SystemParameters.PrimaryScreenHeight;
-            if (ProxyUtil.Check_ActiveDirctory())
+            if (ProxyUtil.Check_ActiveDirectory())
             {
                 MainWindow mw = new MainWindow();
                 mw.Height = screenHeight * 0.75;

@@ -16,8 +16,8 @@ namespace GarmeRo.Utils
         private static PasswordBox proxyPasswordBox;
         #endregion
 
-        #region Check_ActiveDirctory
-        public static bool Check_ActiveDirctory()
+        #region Check_ActiveDirectory
+        public static bool Check_ActiveDirectory()
         {
             try
             {
@@ -26,7 +26,7 @@ namespace GarmeRo.Utils
             }
             catch (Exception e)
             {
-                Util.LogPrint("Check_ActiveDirctory::" + e.ToString());
+                Util.LogPrint("Check_ActiveDirectory::" + e.ToString());
                 return false;
             }
         }
