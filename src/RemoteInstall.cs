@@ -57,11 +57,10 @@ namespace GarmeRo
                     else
                     {
                         Util.LogPrint("Encrypt and Store Device key");
-                        string encryption1 = AES.EncryptECB(apikey, agentStartTime);
-                        if (!string.IsNullOrEmpty(encryption1))
+                        string encryption = AES.EncryptECB(apikey, agentStartTime);
+                        if (!string.IsNullOrEmpty(encryption))
                         {
-                            string encr = Util.Base64Encode(encryption1);
-                            RegistryUtil.WriteReg(regKey, "DeviceKey#", encr);
+                            RegistryUtil.WriteReg(regKey, "DeviceKey#", Util.Base64Encode(encryption));
                             RegistryUtil.DeleteReg(null, "DCE");
                             Util.LogPrint("Encrypt and Store Device key over");
                         }
@@ -76,8 +75,7 @@ namespace GarmeRo
             }
             else
             {
-                string encry1 = Util.Base64Decode(encrypted);
-                apikey = AES.DecryptECB(encry1, agentStartTime);
+                apikey = AES.DecryptECB(Util.Base64Decode(encrypted), agentStartTime);
             }
             if (apikey != null)
             {
@@ -88,7 +86,7 @@ namespace GarmeRo
             SystemListDir = agentInstallDir + @"monitoring\conf\SystemList";
             Util.LogPrint("Initiated from " + Environment.MachineName + " By " + Environment.UserDomainName + "\\" + Environment.UserName);
             RegistryUtil.WriteReg(regKey + @"\Monitoring", "BulkInstallCCompleted", "FALSE");
-            staticURL = "https://staticdownloads.evsavo." + Util.GetDataCenter() + "";
+            staticURL = "https://staticdownloads.evsavo." + Util.GetDataCenter();
             isstart = true;
             remoteisProxyEnabled = string.Empty;
         }
