@@ -124,8 +124,7 @@ namespace GarmeRo
         #region GetErrorMessage
         public string GetErrorMessage(int errorCode)
         {
-            string rt = new System.ComponentModel.Win32Exception(errorCode).Message;
-            return rt;
+            return new System.ComponentModel.Win32Exception(errorCode).Message;
         }
         #endregion
 
